@@ -1,0 +1,5 @@
+namespace MobilinxApp;
+public class DummyBarcodeScanner : IBarcodeScanner
+{
+    public event EventHandler<string>? ScanDataReceived;
+}

@@ -1,0 +1,6 @@
+namespace MobilinxApp;
+
+public interface IBarcodeScanner
+{
+    event EventHandler<string>? ScanDataReceived;
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace MobilinxApp;
+
+public interface IDataWedgeService
+{
+    void CreateOrConfigureProfile();
+    void RegisterForScanData(Action<string> onScanReceived);
+}
