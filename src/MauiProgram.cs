@@ -25,6 +25,7 @@ public static class MauiProgram
         });
 
         builder.Services.AddSingleton<DeviceSettings>();
+        builder.Services.AddSingleton<MainPage>();
 
         builder.Services.AddSingleton<IBarcodeScanner>(_ => MainActivity.BroadcastReceiver);
 

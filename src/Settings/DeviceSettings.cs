@@ -21,8 +21,8 @@ public class DeviceSettings
 
     public DeviceSettings()
     {
-        Url = "https://portal.example";
-        SignalRUrl = "https://portal.example/ws/mobile";
+        Url = Environment.GetEnvironmentVariable("PORTAL_URL") ?? "https://portal.example";
+        SignalRUrl = $"{Url}/ws/mobile";
         Device = Guid.NewGuid().ToString("N");
     }
 }
