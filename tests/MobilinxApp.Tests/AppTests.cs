@@ -31,7 +31,8 @@ public sealed class AppFixture
         new Thread(() => typeof(MobileHub).Assembly.EntryPoint!.Invoke(null,[new[] { "--urls",Url }])) { IsBackground = true }.Start();
         WaitForOutput("Now listening on");
 
-        File.Delete(ProfilePath);
+        if( File.Exists(ProfilePath) )
+            File.Delete(ProfilePath);
         Environment.SetEnvironmentVariable("PORTAL_URL",Url);
         Activity = Device.Start();
         DeviceId = IPlatformApplication.Current!.Services.GetRequiredService<DeviceSettings>().Device;
