@@ -21,10 +21,11 @@ public static class Device
 
     public static void Run(MainActivity activity,string line)
     {
-        var (command, argument) = (line.Split(' ',2)[0], line.Split(' ',2).ElementAtOrDefault(1) ?? "");
+        var parts = line.Split(' ',2);
+        var argument = parts.Length > 1 ? parts[1] : "";
         try
         {
-            switch( command )
+            switch( parts[0] )
             {
                 case "scan":
                     activity.SendBroadcast(new Intent(DataWedgeReceiver.IntentAction).AddCategory(Intent.CategoryDefault)
