@@ -61,7 +61,7 @@ namespace Microsoft.Maui
         public string Name => throw new NotSupportedException();
         public Version Version => throw new NotSupportedException();
         public string BuildString => throw new NotSupportedException();
-        public void ShowSettingsUI() { }
+        public void ShowSettingsUI() => throw new NotSupportedException();
         public AppTheme RequestedTheme => AppTheme.Light;
         public AppPackagingModel PackagingModel => throw new NotSupportedException();
         public LayoutDirection RequestedLayoutDirection => LayoutDirection.LeftToRight;
