@@ -61,6 +61,8 @@ public class DataWedgeReceiver:BroadcastReceiver, IBarcodeScanner
         } catch( Exception ex )
         {
             global::Android.Util.Log.Debug("DataWedgeProfileImport",ex.ToString());
+            // a partial copy must not replace the profile
+            finalFile = null;
         } finally
         {
             CloseStreamsAndRenameFile(fileOutputStream,inputStream,outputFile,finalFile);
@@ -80,22 +82,29 @@ public class DataWedgeReceiver:BroadcastReceiver, IBarcodeScanner
     {
         Stream inputStream = FileSystem.Current.OpenAppPackageFileAsync(finalFileName).Result;
 
-        var directory = new DirectoryInfo(autoImportDir);
-        if( !directory.Exists )
+        try
         {
-            directory.Create();
-        }
-        outputFile = new FileInfo(Path.Combine(directory.FullName,temporaryFileName));
-        finalFile = new FileInfo(Path.Combine(directory.FullName,finalFileName));
-        fileOutputStream = new FileStream(outputFile.FullName,FileMode.Create,FileAccess.Write);
+            var directory = new DirectoryInfo(autoImportDir);
+            if( !directory.Exists )
+            {
+                directory.Create();
+            }
+            outputFile = new FileInfo(Path.Combine(directory.FullName,temporaryFileName));
+            finalFile = new FileInfo(Path.Combine(directory.FullName,finalFileName));
+            fileOutputStream = new FileStream(outputFile.FullName,FileMode.Create,FileAccess.Write);
 
-        byte[] buffer = new byte[1024];
-        int length;
-        while( (length = inputStream.Read(buffer,0,buffer.Length)) > 0 )
+            byte[] buffer = new byte[1024];
+            int length;
+            while( (length = inputStream.Read(buffer,0,buffer.Length)) > 0 )
+            {
+                fileOutputStream.Write(buffer,0,length);
+            }
+            fileOutputStream.Flush();
+        } catch
         {
-            fileOutputStream.Write(buffer,0,length);
+            inputStream.Dispose();
+            throw;
         }
-        fileOutputStream.Flush();
         return inputStream;
     }
 

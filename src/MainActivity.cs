@@ -31,6 +31,11 @@ public class MainActivity:MauiAppCompatActivity
         filter.AddAction("com.symbol.datawedge.api.RESULT_ACTION");
         ContextCompat.RegisterReceiver(this,BroadcastReceiver,filter,ContextCompat.ReceiverExported);
     }
+    protected override void OnDestroy()
+    {
+        UnregisterReceiver(BroadcastReceiver);
+        base.OnDestroy();
+    }
     protected override void OnResume()
     {
         base.OnResume();

@@ -8,6 +8,7 @@ namespace MobilinxApp
     {
         private readonly DeviceSettings settings;
         private readonly SignalRService signalR;
+        private bool tagHandlerAdded;
 
         public MainPage(DeviceSettings settings,SignalRService signalR)
         {
@@ -75,12 +76,14 @@ namespace MobilinxApp
                 {
                     if( CrossNFC.IsSupported )
                     {
-                        CrossNFC.Current.OnMessageReceived += tagInfo =>
-                        {
-                            Console.WriteLine($"{tagInfo.SerialNumber}");
-                            myWebView.Source = new Uri($"{settings.Url}/Session/LoginWithTag?tagId={tagInfo.SerialNumber}&device={settings.Device}&appversion={AppInfo.Current.VersionString}");
+                        if( !tagHandlerAdded )
+                            CrossNFC.Current.OnMessageReceived += tagInfo =>
+                            {
+                                Console.WriteLine($"{tagInfo.SerialNumber}");
+                                myWebView.Source = new Uri($"{settings.Url}/Session/LoginWithTag?tagId={tagInfo.SerialNumber}&device={settings.Device}&appversion={AppInfo.Current.VersionString}");
 
-                        };
+                            };
+                        tagHandlerAdded = true;
                         CrossNFC.Current.StartListening();
                     }
                 } catch( Exception ex )

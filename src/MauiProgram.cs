@@ -36,7 +36,16 @@ public static class MauiProgram
             var signalR = new SignalRService(settings);
 
             // Start verbinding
-            Task.Run(async () => await signalR.StartAsync()).Wait();
+            Task.Run(async () =>
+            {
+                try
+                {
+                    await signalR.StartAsync();
+                } catch( Exception ex )
+                {
+                    Console.WriteLine(ex);
+                }
+            });
 
             // Barcode event
             scanner.ScanDataReceived += async (_,data) =>
@@ -57,6 +66,7 @@ public static class MauiProgram
     {
         WebViewHandler.Mapper.ModifyMapping("WebChromeClient",(handler,view,args) =>
         {
+            args?.Invoke(handler,view);
             handler.PlatformView.Settings.JavaScriptEnabled = true;
             handler.PlatformView.Settings.AllowContentAccess = true;
             handler.PlatformView.Settings.AllowFileAccess = true;

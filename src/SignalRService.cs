@@ -23,6 +23,7 @@ namespace MobilinxApp
                 .WithUrl(settings.SignalRUrl)
                 .WithAutomaticReconnect()
                 .Build();
+            _connection.Reconnected += _ => _connection.SendAsync("Register",settings.Device);
         }
 
         public async Task StartAsync()

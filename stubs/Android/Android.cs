@@ -26,6 +26,7 @@ namespace Android.App
         protected virtual void OnCreate(Bundle? savedInstanceState) { }
         protected virtual void OnResume() { }
         protected virtual void OnNewIntent(Intent intent) { }
+        protected virtual void OnDestroy() { }
 
         // What Android calls to drive the activity's lifecycle.
         internal void PerformCreate(Bundle? savedInstanceState) => OnCreate(savedInstanceState);
@@ -47,6 +48,8 @@ namespace Android.Content
                 if( filter.Actions.Contains(intent.Action) && intent.Categories.All(filter.Categories.Contains) )
                     receiver.OnReceive(this,intent);
         }
+
+        public void UnregisterReceiver(BroadcastReceiver receiver) => Receivers.RemoveAll(r => r.Receiver == receiver);
     }
 
     public class Intent(string action)

@@ -67,6 +67,11 @@ public class AppTests(AppFixture app):IClassFixture<AppFixture>
         app.WaitForOutput($"Portal: Register {app.DeviceId}");
         app.WaitForOutput(LoginPage("") + $"\n<html><body><p>Device: {app.DeviceId}</p>");
         Assert.Equal("1.0",AppInfo.Current.VersionString);
+
+        // Without its portal the app still starts.
+        Environment.SetEnvironmentVariable("PORTAL_URL",app.Url + "/offline");
+        MauiProgram.CreateMauiApp().Services.GetRequiredService<MainPage>();
+        Environment.SetEnvironmentVariable("PORTAL_URL",app.Url);
     }
 
     [Fact]
@@ -78,6 +83,7 @@ public class AppTests(AppFixture app):IClassFixture<AppFixture>
     [Fact]
     public void ScansReachThePortalAndDataWedgeResultsAreIgnored()
     {
+        app.WaitForOutput($"Portal: Register {app.DeviceId}");
         Device.Run(app.Activity,"scan 4006381333931");
         app.Activity.SendBroadcast(new Intent("com.symbol.datawedge.api.RESULT_ACTION").PutExtra("com.symbol.datawedge.api.RESULT","SUCCESS"));
         Device.Run(app.Activity,"scan ABC-123");
