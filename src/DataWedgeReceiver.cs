@@ -19,9 +19,7 @@ public class DataWedgeReceiver:BroadcastReceiver, IBarcodeScanner
         if( intent?.Extras == null )
             return;
 
-        var extras = intent.Extras;
-
-        SingleScan(intent,extras);
+        SingleScan(intent,intent.Extras);
     }
 
     private void SingleScan(Intent intent,Bundle extras)
